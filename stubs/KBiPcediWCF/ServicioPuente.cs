@@ -81,6 +81,7 @@ namespace KBiPcediWCF
 
         public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
         {
+            ValidarSesion();
             foreach (var lc_linea in ((string)Delta).Split(new[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries))
                 Agregar(ProviderName, lc_linea);
             ErrorCount = 0;
