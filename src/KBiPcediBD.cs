@@ -78,19 +78,11 @@ namespace KBiPcediBD
                 }
 
             }
-            catch (TimeoutException)
+            catch (TimeoutException e)
             {
-                InicializaServer();
-                object lc_resultado = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (lc_resultado == null)
-                {
-                    return DBNull.Value;
-                }
-                else
-                {
-                    return lc_resultado;
-                }
-
+                // The server may have applied the delta before the timeout, so it is not sent
+                // again.
+                throw new COMException(e.GetType().FullName + Message);
             }
             catch (Exception e)
             {
@@ -188,8 +180,8 @@ namespace KBiPcediBD
             }
             catch (TimeoutException e)
             {
-                // Unlike AS_ApplyUpdates and AS_GetRecords, a timeout here is not retried. It is
-                // reported with the inactivity message, which asks the user to log in again.
+                // Unlike AS_GetRecords, a timeout here is not retried. It is reported with the
+                // inactivity message, which asks the user to log in again.
                 throw new COMException(e.GetType().FullName + Message);
             }
             catch (Exception e)
@@ -329,8 +321,10 @@ namespace KBiPcediBD
         {
             g_valueA = valueA;
             g_valueB = valueB;
-            // The saved values are reused by InicializaServer. The channel replaces any earlier
-            // one without closing it.
+            // The saved values are reused by InicializaServer. Any earlier channel, often faulted
+            // when this is a reconnect, is aborted before the new one replaces it.
+            if (com != null)
+                ((IClientChannel)com).Abort();
             com = new KactusDiscovery.ServiceWrapper<KBiPcediBD.ServiceReference.IBridgeService>(valueA,valueB).Channel;
         }
 
@@ -583,16 +577,11 @@ namespace KBiPcediBD
 
                 return respuesta;
             }
-            catch (TimeoutException)
+            catch (TimeoutException e)
             {
-                InicializaServer();
-
-                var pData_IN = (object[])pDataIN;
-                object[] pDataOUT1;
-                int respuesta = com.EjecutarSQL(pData_IN, out pDataOUT1, out pStError);
-                pDataOUT = pDataOUT1;
-
-                return respuesta;
+                // The server may have run the statement before the timeout, so it is not sent
+                // again.
+                throw new COMException(e.GetType().FullName + "  " + Message);
             }
             catch (Exception e)
             {

@@ -21,6 +21,12 @@ namespace KBiPcediWCF
         string g_empresa;
 
         /// <summary>
+        /// Milliseconds that each write of AS_ApplyUpdates and EjecutarSQL waits, once stored,
+        /// before it answers; 0 unless a test sets it.
+        /// </summary>
+        public static int Demora;
+
+        /// <summary>
         /// Opens the host on net.tcp://localhost:{p_puerto}/KBiPcediWCF, the address that
         /// ServiceWrapper builds.
         /// </summary>
@@ -84,6 +90,7 @@ namespace KBiPcediWCF
             ValidarSesion();
             foreach (var lc_linea in ((string)Delta).Split(new[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries))
                 Agregar(ProviderName, lc_linea);
+            Thread.Sleep(Demora);
             ErrorCount = 0;
             return null;
         }
@@ -192,6 +199,7 @@ namespace KBiPcediWCF
                 return 1;
             }
             Agregar("SQL", (string)pDataIN[0]);
+            Thread.Sleep(Demora);
             pDataOUT = new object[] { pDataIN[0] };
             pStError = "";
             return 0;

@@ -3,6 +3,7 @@ namespace KBiPcediBD.Tests
     using System;
     using System.Net;
     using System.Net.Sockets;
+    using System.Reflection;
     using System.Runtime.InteropServices;
     using System.ServiceModel;
     using KBiPcediWCF;
@@ -31,6 +32,7 @@ namespace KBiPcediBD.Tests
 
         public void Dispose()
         {
+            ServicioPuente.Demora = 0;
             g_servidor.Dispose();
             g_host.Close();
         }
@@ -40,6 +42,16 @@ namespace KBiPcediBD.Tests
             object lc_salida;
             string lc_error;
             Assert.Equal(0, g_servidor.ProgramLogin(new object[] { "ana", "clave" }, out lc_salida, out lc_error));
+        }
+
+        /// <summary>
+        /// The stand-in stores each write at once but answers after the channel's timeout.
+        /// </summary>
+        void Demorar()
+        {
+            ServicioPuente.Demora = 2000;
+            var lc_canal = (IContextChannel)typeof(KBiPcedi).GetField("com", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(g_servidor);
+            lc_canal.OperationTimeout = TimeSpan.FromMilliseconds(500);
         }
 
         object Aplicar(string p_proveedor, string p_delta)
@@ -95,6 +107,9 @@ namespace KBiPcediBD.Tests
             Assert.Equal(DBNull.Value, g_servidor.AS_ApplyUpdates("CAMBIOS", "1;Ana", 0, out lc_errores, ref g_owner));
             Assert.Equal(0, lc_errores);
             Assert.Equal("1;Ana", Leer("CAMBIOS", ""));
+            Demorar();
+            Assert.StartsWith("System.TimeoutException", Assert.Throws<COMException>(() => Aplicar("CAMBIOS", "2;Luis")).Message);
+            Assert.Equal("1;Ana\n2;Luis", Leer("CAMBIOS", ""));
         }
 
         [Fact]
@@ -186,6 +201,9 @@ namespace KBiPcediBD.Tests
             Assert.Equal(new object[] { "UPDATE t SET a = 1" }, (object[])lc_salida);
             Assert.Equal(1, g_servidor.EjecutarSQL(new object[] { "" }, out lc_salida, out lc_error));
             Assert.Equal("Sentencia vacía", lc_error);
+            Demorar();
+            Assert.StartsWith("System.TimeoutException", Assert.Throws<COMException>(() => g_servidor.EjecutarSQL(new object[] { "INSERT " + g_puerto }, out lc_salida, out lc_error)).Message);
+            Assert.Equal("INSERT " + g_puerto, Leer("SQL", "INSERT " + g_puerto));
         }
 
         [Fact]
