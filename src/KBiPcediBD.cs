@@ -25,8 +25,8 @@ namespace KBiPcediBD
         object g_data_in;
         object g_data_out;
         string g_Txterror;
-        string g_valueA;
-        string g_valueB;
+        string g_servidor;
+        string g_puerto;
         
 
         /// <summary>
@@ -302,7 +302,7 @@ namespace KBiPcediBD
         private void InicializaServer()
         {
             
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_servidor, g_puerto);
 
             // A result of 1 is the only one treated as a login failure. A login that hits a
             // communication error or timeout returns 0, so no exception is raised here and the
@@ -319,8 +319,8 @@ namespace KBiPcediBD
 
         public void Set_Appserver(string valueA, string valueB)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_servidor = valueA;
+            g_puerto = valueB;
             // The saved values are reused by InicializaServer. Any earlier channel, often faulted
             // when this is a reconnect, is aborted before the new one replaces it.
             if (com != null)
