@@ -98,14 +98,14 @@ namespace KBiPcediBD
 
             // COM callers pass DBNull for "no parameters". It becomes an empty string and is then
             // wrapped below as a one-element array, so the service never receives DBNull.
-            if ((Params is DBNull) == true)
+            if (Params is DBNull)
                 Params = "";
 
             object[] lc_params;
 
             // A value that is not already an array, for example a single string, is wrapped as {
             // Params }.
-            if ((Params is object[]) && ((Params is DBNull) == false))
+            if (Params is object[])
             {
                 lc_params = (object[])Params;
             }
@@ -336,9 +336,8 @@ namespace KBiPcediBD
                 // login after a dropped connection. It is saved even when the cast or the call
                 // then fails.
                 g_data_in = p_data_in;
-                var entrada = (object[])p_data_in;
                 object[] salida;
-                int resp = com.ProgramLogin(entrada, out salida, out p_txtError);
+                int resp = com.ProgramLogin((object[])p_data_in, out salida, out p_txtError);
                 p_data_out = salida;
                 
                 return resp;
@@ -385,9 +384,9 @@ namespace KBiPcediBD
 
            try
             {
-                object[] data__;
-                int respuesta = com.Generic(lc_params, out data__);
-                pDataOUT = data__;
+                object[] salida;
+                int respuesta = com.Generic(lc_params, out salida);
+                pDataOUT = salida;
                 return respuesta;
             }
             catch (FaultException e)
@@ -463,11 +462,10 @@ namespace KBiPcediBD
         {
             try
             {
-                var pArrprograma1 = (object[])pArrPrograma;
                 object[] pDataOUT1;
 
                
-                com.BuscarPathProgramaArreglo(pArrprograma1, pStParams, pStTipUsua, pStCodUsua, out  pDataOUT1);
+                com.BuscarPathProgramaArreglo((object[])pArrPrograma, pStParams, pStTipUsua, pStCodUsua, out  pDataOUT1);
                 pDataOUT = pDataOUT1;
             }
             catch (FaultException e)
@@ -493,11 +491,7 @@ namespace KBiPcediBD
         {
             try
             {
-                var pData_IN = (object[])pDataIN;
-               
-                int respuesta = com.GenerarRMT(pData_IN);
-                
-                return respuesta;
+                return com.GenerarRMT((object[])pDataIN);
             }
             catch (FaultException e)
             {
@@ -522,9 +516,7 @@ namespace KBiPcediBD
         {
             try
             {
-                var pData_IN = (object[])pDataIN;
-
-                com.AsignaEmpresa(pData_IN);
+                com.AsignaEmpresa((object[])pDataIN);
                 
             }
             catch (FaultException e)
@@ -550,11 +542,8 @@ namespace KBiPcediBD
         {
             try
             {
-               
-                var pData_IN = (object[])pDataIN;
-
                 object[] pDataOUT1;
-                int respuesta = com.EjecutarSQL(pData_IN, out pDataOUT1,out pStError);
+                int respuesta = com.EjecutarSQL((object[])pDataIN, out pDataOUT1,out pStError);
                 pDataOUT = pDataOUT1;
 
                 return respuesta;
@@ -570,9 +559,8 @@ namespace KBiPcediBD
                 // twice.
                 InicializaServer();
 
-                var pData_IN = (object[])pDataIN;
                 object[] pDataOUT1;
-                int respuesta = com.EjecutarSQL(pData_IN, out pDataOUT1, out pStError);
+                int respuesta = com.EjecutarSQL((object[])pDataIN, out pDataOUT1, out pStError);
                 pDataOUT = pDataOUT1;
 
                 return respuesta;
